@@ -192,7 +192,7 @@ static class Program {
     link.TargetPath = InstalledExe;
     link.WorkingDirectory = Home;
     link.Description = "QuameRio dismissal and Windows notifications";
-    link.IconLocation = InstalledExe;
+    link.IconLocation = InstalledExe + ",0";
     link.Save();
     System.Runtime.InteropServices.Marshal.FinalReleaseComObject(link);
     System.Runtime.InteropServices.Marshal.FinalReleaseComObject(shell);
