@@ -12,7 +12,7 @@ export WINEDEBUG=-all WINEDLLOVERRIDES="mshtml="
 
 # One self-contained QuameRio.exe that extracts itself on start, as install and update copy it.
 publish_tray() {
-  dotnet publish Tray -c Release -r $rid --self-contained -p:PublishSingleFile=true -p:IncludeAllContentForSelfExtract=true -o publish "$@" >/dev/null
+  dotnet publish Tray -c Release -r $rid --self-contained -p:PublishSingleFile=true -p:IncludeAllContentForSelfExtract=true -o publish >/dev/null
 }
 
 # A Wine prefix made once: Windows' UI fonts map to Liberation Sans, and crashes print instead of
@@ -36,8 +36,7 @@ case "${1:-}" in
     publish_tray
     dotnet publish tests/QuameRio.Tests -c Release -r $rid --self-contained -o tests/QuameRio.Tests/bin/publish >/dev/null
     wine_prefix "$PWD/tests/QuameRio.Tests/bin/wine"
-    QUAMERIO_EXE=$(winepath -w publish/QuameRio.exe) QUAMERIO_RELEASES=$(winepath -w stubs/Server/releases) \
-      wine tests/QuameRio.Tests/bin/publish/QuameRio.Tests.exe
+    QUAMERIO_EXE=$(winepath -w publish/QuameRio.exe) wine tests/QuameRio.Tests/bin/publish/QuameRio.Tests.exe
     ;;
   game)
     dotnet run --project Game

@@ -15,7 +15,6 @@ static class Device
     [DllImport("user32.dll")] static extern IntPtr SendMessage(IntPtr window, int message, IntPtr w, IntPtr l);
 
     public static readonly string Exe = Environment.GetEnvironmentVariable("QUAMERIO_EXE")!;
-    public static readonly string Releases = Environment.GetEnvironmentVariable("QUAMERIO_RELEASES")!;
     public static readonly HttpClient Server = new();
     static readonly Control ui = StartUi();
 
@@ -50,7 +49,6 @@ static class Device
         Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\QuameRio", false);
         if (Directory.Exists(Program.Home)) Directory.Delete(Program.Home, true);
         Directory.CreateDirectory(Program.Home);
-        foreach (var release in Directory.GetFiles(Releases)) File.Delete(release);
     }
 
     public static T Ui<T>(Func<T> code) => (T)ui.Invoke(code);
