@@ -87,7 +87,8 @@ app.MapPost("/api/notifications", (NewItem added) =>
 
 // Updates: each installer in releases/ is described by its version, address and SHA-256, signed
 // with RSA-PSS over "version\nurl\nsha256".
-string Installer(string version) => Path.Combine(root, "releases", $"QuameRio-Setup-{version}.exe");
+var releases = Path.Combine(root, "releases");
+string Installer(string version) => Path.Combine(releases, $"QuameRio-Setup-{version}.exe");
 
 IResult Describe(string version)
 {
@@ -101,7 +102,7 @@ IResult Describe(string version)
 
 app.MapGet("/api/desktop/releases/stable.json", () =>
 {
-    var versions = Directory.Exists(Path.Combine(root, "releases")) ? Directory.GetFiles(Path.Combine(root, "releases"), "QuameRio-Setup-*.exe") : [];
+    var versions = Directory.Exists(releases) ? Directory.GetFiles(releases, "QuameRio-Setup-*.exe") : [];
     var newest = versions.Select(x => Path.GetFileNameWithoutExtension(x)["QuameRio-Setup-".Length..]).Where(x => Version.TryParse(x, out _)).MaxBy(Version.Parse);
     return newest is null ? Results.NotFound() : Describe(newest);
 });
