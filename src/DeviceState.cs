@@ -18,7 +18,7 @@ internal sealed class DeviceState
     static string FilePath => Path.Combine(Program.Home, "state.json");
 
     public bool Enabled { get; set; } = true;
-    public string Origin { get; set; } = Program.Origin;
+    public string Origin { get; set; } = "https://app.schoolboard.example";
     public WatchContext? Watch { get; set; }
     public long? Cursor { get; set; }
     public string? CursorOwner { get; set; }

@@ -65,7 +65,7 @@ public class RulesTests
     {
         Reset();
         var state = DeviceState.Load();
-        Assert.Equal((true, Program.Origin, null, null), (state.Enabled, state.Origin, state.Watch, state.Cursor));
+        Assert.Equal((true, "https://app.schoolboard.example", null, null), (state.Enabled, state.Origin, state.Watch, state.Cursor));
         state.Enabled = false;
         state.Watch = new("s1", "t1", "teacher", ["r1"]);
         state.Cursor = 7;
