@@ -33,6 +33,7 @@ case "${1:-}" in
     dotnet build QuameRio.slnx
     dotnet run --no-build --project tests/QuameRio.Game.Tests
     stubs/start.sh
+    dotnet run --no-build --project tests/QuameRio.Updates.Tests
     publish_tray
     dotnet publish tests/QuameRio.Tests -c Release -r $rid --self-contained -o tests/QuameRio.Tests/bin/publish >/dev/null
     wine_prefix "$PWD/tests/QuameRio.Tests/bin/wine"
