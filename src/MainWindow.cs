@@ -76,7 +76,7 @@ sealed class MainWindow : Form
         menu.Items.Add(notifications);
         menu.Items.Add("Send Windows test notification", null, (_, _) => Notify("QuameRio test notification", "Windows received your QuameRio test. Alerts use QuameRio directly, without Chrome.", "/?view=classroom"));
         startup = new("Start QuameRio at Windows sign-in") { Checked = Program.StartsAtLogin, CheckOnClick = true };
-        startup.Click += (_, _) => { try { Program.SetStartup(startup.Checked); } catch { MessageBox.Show("Your district controls startup settings. Ask IT to configure QuameRio.", "QuameRio"); } };
+        startup.Click += (_, _) => { try { Program.SetStartup(startup.Checked); } catch { startup.Checked = !startup.Checked; MessageBox.Show("Your district controls startup settings. Ask IT to configure QuameRio.", "QuameRio"); } };
         menu.Items.Add(startup);
         menu.Items.Add("Check for updates", null, async (_, _) => await CheckUpdates(true));
         restart = new("Restart to install update") { Enabled = false };

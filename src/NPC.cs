@@ -66,14 +66,14 @@ namespace QuameRio
                 sentences = new List<string> {};
             }
 
-            // This overrides the _decidable argument, so the value passed in is never kept.
+            // The stones are never decidable; everyone else keeps the _decidable argument.
             if (name.Equals("stone1") || name.Equals("stone2"))
             {
                 decidable = false;
             }
             else
             {
-                decidable = true;
+                decidable = _decidable;
             }
 
             // The stones and the narrator get no afterGivingItem list. Their item replies would

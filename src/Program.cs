@@ -171,7 +171,10 @@ static class Program {
   internal static bool StartsAtLogin {
     // This is true only when the Run value exists as a string. A missing key or value reads as
     // false.
-    get { return Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", false)?.GetValue("QuameRio") is string; }
+    get {
+      using RegistryKey? key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", false);
+      return key?.GetValue("QuameRio") is string;
+    }
   }
 
   internal static void SetStartup(bool enabled) {
