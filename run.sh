@@ -8,7 +8,9 @@ set -euo pipefail
 cd "$(dirname "$0")"
 [ -n "${DISPLAY:-}" ] || exec xvfb-run -a -s "-screen 0 1280x1024x24" "$0" "$@"
 rid=win-x64; [ "$(uname -m)" = aarch64 ] && rid=win-arm64
-export WINEDEBUG=-all WINEDLLOVERRIDES="mshtml="
+# .NET under Wine dies freeing JIT code from its write-xor-execute double mapping (as System.Text.Json
+# frees its dynamic methods), so that mapping is off.
+export WINEDEBUG=-all WINEDLLOVERRIDES="mshtml=" DOTNET_EnableWriteXorExecute=0
 
 # One self-contained QuameRio.exe that extracts itself on start, as install and update copy it.
 publish_tray() {
