@@ -26,11 +26,11 @@ namespace QuameRio
             // item.
             if (state.IsKeyDown(Keys.D1) && hero.Inventory.Count > 0) //Give item
             {
-                Game1.currentGameState = 4;
+                Game1.currentGameState = (int)Game1.GameStates.CHOOSE_ITEM;
             }
             else if (state.IsKeyDown(Keys.D2)) //Repeat conversation
             {
-                Game1.currentGameState = 2;
+                Game1.currentGameState = (int)Game1.GameStates.TALKING;
             }
             else if (state.IsKeyDown(Keys.D3) && !character.hasBeenThreatened) //Threaten
             {
@@ -54,14 +54,14 @@ namespace QuameRio
                 
                 // This jumps straight to the reply just appended, so state 2 shows only that line.
                 dialogues.idx = character.sentences.Count - 1;
-                Game1.currentGameState = 2;
+                Game1.currentGameState = (int)Game1.GameStates.TALKING;
             }
             
             // This is checked after the other keys, so Escape wins even when 1, 2 or 3 is held in
             // the same frame.
             if (state.IsKeyDown(Keys.Escape)) //Do nothing
             {
-                Game1.currentGameState = 1; 
+                Game1.currentGameState = (int)Game1.GameStates.WALKING;
             }
         }
 
@@ -93,7 +93,7 @@ namespace QuameRio
             }            
             else if (state.IsKeyDown(Keys.Escape))
             {
-                Game1.currentGameState = 1;
+                Game1.currentGameState = (int)Game1.GameStates.WALKING;
             }
 
             if (itemIdx >= 0 && hero.Inventory.Count > itemIdx)
@@ -103,7 +103,7 @@ namespace QuameRio
                 // inventory is what Dialogues.Draw answers to.
                 character.Inventory.Add(hero.Inventory[itemIdx]);
                 hero.Inventory.Remove(hero.Inventory[itemIdx]);
-                Game1.currentGameState = 5;
+                Game1.currentGameState = (int)Game1.GameStates.ITEM_TEXT;
             }
         }
         
@@ -139,9 +139,8 @@ namespace QuameRio
             {
                 for (int i = 0; i < hero.Inventory.Count; i++)
                 {
-                    // Characters 65 and up are 'A', 'B' and so on, matching the keys GetItem
-                    // reads.
-                    spriteBatch.DrawString(text,((char) (65 + i)) +": " + hero.Inventory[i].name , new Vector2(hero.position.X, hero.position.Y + Game1.SCREENHEIGHT / 6 + (i + 1) * 20), Color.White);
+                    // 'A', 'B' and so on, matching the keys GetItem reads.
+                    spriteBatch.DrawString(text,((char) ('A' + i)) +": " + hero.Inventory[i].name , new Vector2(hero.position.X, hero.position.Y + Game1.SCREENHEIGHT / 6 + (i + 1) * 20), Color.White);
                 }
             }
 

@@ -22,12 +22,12 @@ namespace QuameRio
             // The broken stone has no sentences, so the conversation is closed at once.
             if (character.name.Equals("stone2")) //When StoneChamber has been opened (stone2 = broken stone), no dialogue shows up
             {
-                Game1.currentGameState = 1;
+                Game1.currentGameState = (int)Game1.GameStates.WALKING;
             }
             
             if (prevState.IsKeyUp(Keys.N) && state.IsKeyDown(Keys.N))
             {
-                if (Game1.currentGameState == 2 && idx < character.sentences.Count) // Dialogues
+                if (Game1.currentGameState == (int)Game1.GameStates.TALKING && idx < character.sentences.Count) // Dialogues
                 {
                     idx++;
                     if (idx == character.sentences.Count)
@@ -36,27 +36,27 @@ namespace QuameRio
                         // opening the decisions.
                         if (character.name.Equals("boy") && character.hasBeenThreatened)
                         {
-                            Game1.currentGameState = 1; //Nothing happens
+                            Game1.currentGameState = (int)Game1.GameStates.WALKING; //Nothing happens
                             character.position = new Vector2(-2000, -2000); //Boy is thrown aside
                             idx = 0; //index gets reset, so when he gets dragged back, the dialogue shows up again on the first screen
                         }
                         else if (character.name.Equals("stone1")) // Gem which is found (stone1 = unbroken stone)
                         {
-                            Game1.currentGameState = 1; //Nothing happens
+                            Game1.currentGameState = (int)Game1.GameStates.WALKING; //Nothing happens
                             idx = 0; //index gets reset, so when the player repeated the conversation with the stone, the dialogue shows up again on the first screen
                         }
                         else
                         { 
-                            Game1.currentGameState = 3; //Decisions (default DialogueState)
+                            Game1.currentGameState = (int)Game1.GameStates.DECIDING; //Decisions (default DialogueState)
                             idx = 0;
                         }
                     }
                 }
                 // This runs after the state 2 branch. A press that ends the dialogue lands in
                 // state 3, not 5, so one press never skips two screens.
-                if (Game1.currentGameState == 5) //Also checks if N is pressed on the ItemGiven Screen
+                if (Game1.currentGameState == (int)Game1.GameStates.ITEM_TEXT) //Also checks if N is pressed on the ItemGiven Screen
                 {
-                    Game1.currentGameState = 6;
+                    Game1.currentGameState = (int)Game1.GameStates.NPCS_VANISH;
                 }
             }
 
@@ -64,13 +64,13 @@ namespace QuameRio
             // closes here too.
             if (character.name.Equals("stone1") && idx == character.sentences.Count) //Block a second way to close the Textbox (no return in decision menu)
             {
-                Game1.currentGameState = 1; //Nothing happens
+                Game1.currentGameState = (int)Game1.GameStates.WALKING; //Nothing happens
                 idx = 0;
             }
 
             if (state.IsKeyDown(Keys.Escape)) //Ends conversation
             {
-                Game1.currentGameState = 1; //No states in the game
+                Game1.currentGameState = (int)Game1.GameStates.WALKING; //No states in the game
                 idx = 0; //index gets reset, so in case the conversation gets repeated it shows up on the first screen
             }
             
@@ -87,7 +87,7 @@ namespace QuameRio
             
                 // The reply is chosen by the last item the character received. An empty inventory
                 // here would make the index -1 and throw.
-                if (Game1.currentGameState == 5) // Checks if the item has been given (state 3 -> state 4 -> state 5)
+                if (Game1.currentGameState == (int)Game1.GameStates.ITEM_TEXT) // Checks if the item has been given (state 3 -> state 4 -> state 5)
                 {
                     // The afterGivingItem index is tied to the item: 0 for mouse, 1 for gem, 2 for
                     // potion. Every list must keep that order.

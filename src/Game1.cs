@@ -74,7 +74,7 @@ namespace QuameRio
         private Texture2D[] endscreens;
         private KeyboardState prevState;
         /// <summary>
-        /// Not read anywhere in the shown code; the title screens advance on Enter only.
+        /// Never read; the title screens advance on Enter only.
         /// </summary>
         private System.TimeSpan titleScreenTime = new System.TimeSpan(0, 0, 6);  // 0 hours, 0 minutes, 6 seconds
 
@@ -110,8 +110,8 @@ namespace QuameRio
 
             this.position = new Vector2(SCREENWIDTH / 2, SCREENHEIGHT / 2);
 
-            // Zero is GameStates.TITLESCREEN, so the game opens on the title sequence.
-            currentGameState = 0;
+            // The game opens on the title sequence.
+            currentGameState = (int)GameStates.TITLESCREEN;
 
             base.Initialize();
         }
@@ -160,8 +160,6 @@ namespace QuameRio
             // different backgrounds
             // I need a big background and two smaller ones cause I can't walk on the snake sprite, but the background beneath it is supposed to be walkable
             this.backgroundMain = new Background(this.Content.Load<Texture2D>("background_lilac_big"), true, new Rectangle(0, 0, 600, 600));
-            // Hero.Update reads backgroundList[0] as the main background, so this must stay the
-            // first entry.
             this.worldBackground.Add(this.backgroundMain); // main background is FIRST!!
             // The two small strips leave a 100-pixel gap from x 250 to 350 at y -250..0. That gap
             // is where the snake stands, so the walkable check can't route the hero through it.
@@ -425,8 +423,7 @@ namespace QuameRio
         protected override void Draw(GameTime gameTime)
         {
             // The clear color shows around the edges of the map backgrounds.
-            Color backgroundColor = new Color(121, 30, 178);
-            this.GraphicsDevice.Clear(backgroundColor);
+            this.GraphicsDevice.Clear(new Color(121, 30, 178));
 
             // Everything in this batch goes through the camera matrix. Screen-fixed elements are
             // therefore placed relative to the hero's world position, since the camera keeps the

@@ -23,7 +23,7 @@ namespace QuameRio
         public List<Item> Inventory = new List<Item>();
         public int reputation;
         /// <summary>
-        /// Not read in the shown code.
+        /// Never read.
         /// </summary>
         public readonly List<string> sentences = new List<string> { "Hey, is there a way you could tell", "your snake friend to move a little bit?" };
 
@@ -69,14 +69,12 @@ namespace QuameRio
             return this.TouchesObstacleTop(characters) ||
                    this.TouchesObstacleBottom(characters) ||
                    this.TouchesObstacleRight(characters) ||
-                   this.TouchesObstacleLeft(characters) ? true : false;
+                   this.TouchesObstacleLeft(characters);
         }
 
         public void Update(KeyboardState state, List<NPC> characters, List<Background> backgroundList, out NPC character)
         {
             this.state = state;
-            // Not used below; the walkable checks test the whole list.
-            Background backgroundMain = backgroundList[0];
 
             // method below updates CHARACTER to the current NPC the hero is talking to or null
             character = this.ConversationNPC(characters);
