@@ -240,7 +240,7 @@ internal static class Updates
                 }
             }
             await using var file = File.OpenRead(partial);
-            if (!Convert.ToHexString(await SHA256.HashDataAsync(file)).ToLowerInvariant().Equals(release.Sha256, StringComparison.OrdinalIgnoreCase))
+            if (!Convert.ToHexString(await SHA256.HashDataAsync(file)).Equals(release.Sha256, StringComparison.OrdinalIgnoreCase))
                 throw new CryptographicException();
         }
         catch { File.Delete(partial); throw; }
