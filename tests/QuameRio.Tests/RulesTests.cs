@@ -2,7 +2,7 @@ using System.Reflection;
 using QuameRio;
 using static Device;
 
-/// <summary>The rules the tray jobs rest on.</summary>
+/// <summary>The rules the tray program rests on.</summary>
 public class RulesTests
 {
     static string TempFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
